@@ -1,0 +1,41 @@
+using System.Reflection;
+using ESBasic.Emit.ForEntity;
+namespace EntityPropertyCaching {
+    /// <summary>
+    /// Keeps an entity type's property accessor and property list together so both can be reused.
+    /// </summary>
+    internal sealed class EntityPropertyCache {
+        private IPropertyQuicker propertyQuicker;
+        private PropertyInfo[] propertyInfos;
+        /// <summary>
+        /// Both fields stay null until set.
+        /// </summary>
+        public EntityPropertyCache() {
+        }
+        /// <summary>
+        /// Keeps the caller's array itself, not a copy, so later edits to it show here.
+        /// </summary>
+        public EntityPropertyCache(IPropertyQuicker quicker, PropertyInfo[] ary) {
+            propertyQuicker = quicker;
+            propertyInfos = ary;
+        }
+        static EntityPropertyCache() {
+        }
+        [System.Runtime.CompilerServices.SpecialName]
+        public IPropertyQuicker GetPropertyQuicker() {
+            return propertyQuicker;
+        }
+        [System.Runtime.CompilerServices.SpecialName]
+        public void SetPropertyQuicker(IPropertyQuicker value) {
+            propertyQuicker = value;
+        }
+        [System.Runtime.CompilerServices.SpecialName]
+        public PropertyInfo[] GetPropertyInfos() {
+            return propertyInfos;
+        }
+        [System.Runtime.CompilerServices.SpecialName]
+        public void SetPropertyInfos(PropertyInfo[] value) {
+            propertyInfos = value;
+        }
+    }
+}
