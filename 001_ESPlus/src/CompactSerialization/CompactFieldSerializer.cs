@@ -3,7 +3,7 @@ namespace CompactSerialization
     using ESBasic;
     using ESBasic.Helpers;
     using ESPlus.Serialization;
-    using MWGZchw90Gd7iWFsOca;
+    using App.Reflection;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -42,10 +42,10 @@ namespace CompactSerialization
                 // Fields are written to a separate stream first, because the length prefix must be
                 // known before the field bytes are written.
                 MemoryStream stream = new MemoryStream();
-                for (int i = 0; i < fieldSet.IEZwUbP5D().Length; i++)
+                for (int i = 0; i < fieldSet.GetFieldInfos().Length; i++)
                 {
-                    fieldValue = ReflectionHelper.GetFieldValue(obj, fieldSet.IEZwUbP5D()[i].Name);
-                    base.DoSerialize(stream, fieldSet.IEZwUbP5D()[i].FieldType, fieldValue);
+                    fieldValue = ReflectionHelper.GetFieldValue(obj, fieldSet.GetFieldInfos()[i].Name);
+                    base.DoSerialize(stream, fieldSet.GetFieldInfos()[i].FieldType, fieldValue);
                 }
                 byte[] buffer = stream.ToArray();
                 byte[] buffer2 = ByteConverter.ToBytes<int>(buffer.Length);
@@ -66,10 +66,10 @@ namespace CompactSerialization
                 // constructor's own values are overwritten.
                 obj2 = Activator.CreateInstance(type);
                 SerializableFieldSet fieldSet = this.GetFieldSet(type);
-                for (int i = 0; i < fieldSet.IEZwUbP5D().Length; i++)
+                for (int i = 0; i < fieldSet.GetFieldInfos().Length; i++)
                 {
-                    object obj3 = base.DoDeserialize(fieldSet.IEZwUbP5D()[i].FieldType, buffer, ref offset);
-                    ReflectionHelper.SetFieldValue(obj2, fieldSet.IEZwUbP5D()[i].Name, obj3);
+                    object obj3 = base.DoDeserialize(fieldSet.GetFieldInfos()[i].FieldType, buffer, ref offset);
+                    ReflectionHelper.SetFieldValue(obj2, fieldSet.GetFieldInfos()[i].Name, obj3);
                 }
             }
             return obj2;

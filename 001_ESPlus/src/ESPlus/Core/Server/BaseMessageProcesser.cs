@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ESFramework.Core;
 using ESFramework.Server;
+using ESPlus.Application.Group.Server;
 
 namespace ESPlus.Core.Server
 {
@@ -24,7 +25,7 @@ namespace ESPlus.Core.Server
         {
             string groupID = reqMsg.Header.DestUserID;
             IList<string> memberList= new List<string>();
-            foreach (string userID in groupManager.GetMemberList(groupID))
+            foreach (string userID in groupManager.GetGroupMembers(groupID))
             {
                 if (userID != reqMsg.Header.UserID)
                 {

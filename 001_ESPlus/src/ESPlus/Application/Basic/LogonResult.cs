@@ -1,0 +1,8 @@
+namespace ESPlus.Application.Basic
+{
+    public enum LogonResult
+    {
+        Succeed = 0,
+        Failed
+    }
+}

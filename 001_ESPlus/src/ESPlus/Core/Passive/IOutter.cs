@@ -1,0 +1,10 @@
+using ESFramework.Passive;
+
+namespace ESPlus.Core.Passive
+{
+    public interface IOutter
+    {
+        IPlusContractHelper PlusContractHelper { set; }
+        IMessageTransceiver MessageTransceiver { set; }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the ESFramework library: a small working replacement written from its callers.
+namespace ESFramework.Engine.ContractStyle.Text
+{
+    public interface IStringEncoder
+    {
+    }
+}
