@@ -119,10 +119,17 @@ namespace ESFramework.Engine.Tcp.Server
         public void CloseConnection(IPEndPoint address)
         {
             TcpClient client = this.connections.Get(address);
-            if (client != null)
+            try
             {
-                client.Client.Shutdown(SocketShutdown.Both);
-                client.Close();
+                if (client != null)
+                {
+                    client.Client.Shutdown(SocketShutdown.Both);
+                    client.Close();
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+                // Its reader closed it first.
             }
         }
     }
