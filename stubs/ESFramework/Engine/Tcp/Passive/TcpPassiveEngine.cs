@@ -22,12 +22,7 @@ namespace ESFramework.Engine.Tcp.Passive
         private Dictionary<string, IMessage> waiting = new Dictionary<string, IMessage>();
         private bool closed = false;
 
-        private int waitResponseTimeoutInSecs = 30;
-        public int WaitResponseTimeoutInSecs
-        {
-            get { return this.waitResponseTimeoutInSecs; }
-            set { this.waitResponseTimeoutInSecs = value; }
-        }
+        private const int WaitResponseTimeoutInSecs = 30;
 
         public TcpPassiveEngine(IContractHelper helper)
         {
@@ -130,7 +125,7 @@ namespace ESFramework.Engine.Tcp.Passive
         public IMessage CommitRequest(IMessage msg, int responseType)
         {
             string key = GetKey(responseType, msg.Header.MessageID);
-            DateTime deadline = DateTime.Now.AddSeconds(this.waitResponseTimeoutInSecs);
+            DateTime deadline = DateTime.Now.AddSeconds(WaitResponseTimeoutInSecs);
             lock (this.waiting)
             {
                 this.waiting[key] = null;

@@ -36,15 +36,6 @@ namespace ESFramework.Engine.Tcp.Server
             thread.Start();
         }
 
-        public void Stop()
-        {
-            this.listener.Stop();
-            foreach (TcpClient client in this.connections.GetAll())
-            {
-                client.Close();
-            }
-        }
-
         private void AcceptLoop()
         {
             while (true)
