@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using ESFramework.Demos.DynamicGroup.Core;
 using ESPlus.Application.Basic;
@@ -10,7 +12,8 @@ namespace ESFramework.Demos.DynamicGroup.Client
 {
     /// <summary>
     /// A console client: logs on, creates and joins a group, broadcasts each line of its standard
-    /// input into it, prints what it receives, and quits the group when its input ends.
+    /// input into it as a TextChatContract, prints what it receives, and quits the group when its
+    /// input ends.
     /// </summary>
     class Program : ICustomizeHandler
     {
@@ -41,7 +44,9 @@ namespace ESFramework.Demos.DynamicGroup.Client
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                engine.CustomizeOutter.BroadcastInGroup(groupID, GroupInformationTypes.GroupChat, Encoding.UTF8.GetBytes(line));
+                MemoryStream stream = new MemoryStream();
+                new BinaryFormatter().Serialize(stream, new TextChatContract(line));
+                engine.CustomizeOutter.BroadcastInGroup(groupID, GroupInformationTypes.GroupChat, stream.ToArray());
             }
             // Acknowledged, so the server has handled the quit before the connection closes.
             engine.CustomizeOutter.SendCertainly(GroupInformationTypes.QuitGroup, group);
@@ -65,7 +70,8 @@ namespace ESFramework.Demos.DynamicGroup.Client
         {
             if (informationType == GroupInformationTypes.GroupChat)
             {
-                Console.WriteLine(broadcasterID + ": " + Encoding.UTF8.GetString(info));
+                TextChatContract chat = (TextChatContract)new BinaryFormatter().Deserialize(new MemoryStream(info));
+                Console.WriteLine(broadcasterID + ": " + chat.Text);
             }
         }
 

@@ -1,3 +1,6 @@
+using System.Drawing;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using ESFramework.Demos.DynamicGroup.Core;
 using Xunit;
@@ -25,9 +28,16 @@ namespace Tests
             TestClient bob = server.Logon("bob");
             TestClient carol = server.Logon("carol");
 
-            alice.Engine.CustomizeOutter.BroadcastInGroup("g1", GroupInformationTypes.GroupChat, Encoding.UTF8.GetBytes("hello"));
+            TextChatContract chat = new TextChatContract("hello");
+            chat.ForeColor = Color.Red;
+            MemoryStream stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, chat);
+            alice.Engine.CustomizeOutter.BroadcastInGroup("g1", GroupInformationTypes.GroupChat, stream.ToArray());
 
-            Assert.Equal("alice@g1 " + GroupInformationTypes.GroupChat + " hello", bob.Next());
+            Assert.StartsWith("alice@g1 " + GroupInformationTypes.GroupChat + " ", bob.Next());
+            TextChatContract read = (TextChatContract)new BinaryFormatter().Deserialize(new MemoryStream(bob.LastBroadcast));
+            Assert.Equal("hello", read.Text);
+            Assert.Equal(Color.Red, read.ForeColor);
             Assert.Null(carol.Next(300));
             Assert.Null(alice.Next(300));
         }

@@ -14,6 +14,7 @@ namespace Tests
         public RapidPassiveEngine Engine = new RapidPassiveEngine();
         public ResLogonContract Response;
         private BlockingCollection<string> received = new BlockingCollection<string>();
+        public byte[] LastBroadcast;
 
         /// <summary>
         /// The next line received, or null when none comes within the time-out.
@@ -46,6 +47,7 @@ namespace Tests
 
         public void HandleBroadcast(string broadcasterID, string groupID, int informationType, byte[] info)
         {
+            this.LastBroadcast = info;
             this.received.Add(broadcasterID + "@" + groupID + " " + informationType + " " + Text(info));
         }
 
