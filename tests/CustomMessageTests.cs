@@ -70,8 +70,12 @@ namespace Tests
         public void DestroyedGroupCannotBeJoined()
         {
             TestClient alice = this.server.Logon("alice");
+            TestClient bob = this.server.Logon("bob");
             alice.Engine.CustomizeOutter.Send(GroupInformationTypes.CreateGroup, Group("g1"));
             Join(alice, "g1");
+
+            bob.Engine.CustomizeOutter.SendCertainly(GroupInformationTypes.DestroyGroup, Group("g1"));
+            Assert.NotNull(this.server.GroupManager.GetGroupMembers("g1"));
 
             alice.Engine.CustomizeOutter.Send(GroupInformationTypes.DestroyGroup, Group("g1"));
 

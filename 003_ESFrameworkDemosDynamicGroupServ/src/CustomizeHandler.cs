@@ -44,7 +44,7 @@ namespace ESFramework.Demos.DynamicGroup.Server
                     groupManager.QuitGroup(contract.GroupID,sourceUserID);
 
                     //Notify
-                    List<string> members = groupManager.GetGroupMembers(contract.GroupID);
+                    List<string> members = groupManager.GetGroupMembers(contract.GroupID) ?? new List<string>();
                     foreach (string member in members)
                     {
                         customizeController.Send(member, (int)GroupInformationTypes.SomeoneQuitGroup, Encoding.UTF8.GetBytes(sourceUserID), true);
@@ -53,9 +53,9 @@ namespace ESFramework.Demos.DynamicGroup.Server
                 #endregion QuitGroup
 
             }
-            catch(Exception ee)
+            catch(Exception)
             {
-                MessageBox.Show(ee.Message);
+                throw;
             }
         }
 
@@ -80,9 +80,9 @@ namespace ESFramework.Demos.DynamicGroup.Server
                     return BitConverter.GetBytes(result);
                 } 
             }
-            catch (Exception ee)
+            catch (Exception)
             {
-                MessageBox.Show(ee.Message);
+                throw;
             }
 
             return null;

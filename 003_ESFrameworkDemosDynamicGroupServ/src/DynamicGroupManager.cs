@@ -49,6 +49,11 @@ namespace ESFramework.Demos.DynamicGroup.Server
 
         public void DestroyGroup(string destroierID, string groupID)
         {
+            Group group = manager.Get(groupID);
+            if (group == null || !group.Contains(destroierID))
+            {
+                return;
+            }
             manager.Remove(groupID);
         }
 
