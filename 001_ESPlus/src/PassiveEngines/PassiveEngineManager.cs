@@ -22,7 +22,7 @@ namespace PassiveEngines
         string localPublicIP;
         ITcpPassiveEngine localEngine;
         /// <summary>
-        /// An entry exists only for an engine that initialized without throwing, so
+        /// An entry exists only for an engine that opened without throwing, so
         /// Contains(userID) means a live attempt succeeded.
         /// </summary>
         ObjectManager<string, ITcpPassiveEngine> engineTable;//userID-engine
@@ -110,6 +110,7 @@ namespace PassiveEngines
             }
             catch(Exception ee)
             {
+                this.engineTable.Remove(userID);
                 engine.Dispose();                
             }            
         }
@@ -131,6 +132,8 @@ namespace PassiveEngines
                         if (!engine.Connected)
                         {
                             idList.Add(userID);
+                            engine.ConnectionInterrupted -= this.Engine_ConnectionInterrupted;
+                            engine.Dispose();
                         }
                     }
                 }

@@ -39,6 +39,8 @@ namespace App.TcpRoom
         private TcpUserManager tcpUserManager;
                
         private P2PSessionMessageTypeRoom p2pSessionMessageTypeRoom;
+
+        private int port;
         #endregion
 
         #region IP2PServer 成员
@@ -55,6 +57,7 @@ namespace App.TcpRoom
         /// <param name="p2pSessionMessageTypeRoom"></param>
         public void Initialize(int port, ITcpPassiveEngine server, P2PSessionMessageTypeRoom p2pSessionMessageTypeRoom)
         {
+            this.port = port;
             this.tcpPassiveServer = server;
             this.p2pSessionMessageTypeRoom = p2pSessionMessageTypeRoom;
 
@@ -68,7 +71,7 @@ namespace App.TcpRoom
         {
             this.tcpServer = NetworkEngineFactory.CreateTcpServerEngine(this.tcpPassiveServer.ContractFormatStyle);
             ReflectionHelper.CopyProperty(this.tcpPassiveServer, this.tcpServer);
-            this.tcpServer.Port = this.tcpPassiveServer.Port;
+            this.tcpServer.Port = this.port;
             this.tcpServer.IPAddress = null;
  
             tcpUserManager = new TcpUserManager();

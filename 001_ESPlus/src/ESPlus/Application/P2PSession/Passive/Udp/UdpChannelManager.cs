@@ -195,7 +195,7 @@ namespace ESPlus.Application.P2PSession.Passive.Udp
             List<P2PChannelState> states = p2pChannelStateManager.GetAll();
             foreach (P2PChannelState state in states)
             {
-                if (state.DestIPE.Equals(arg1))
+                if (state.DestIPE.IPEndPoint.Equals(arg1))
                 {
                     destUserID = state.DestUserID;
                     break;
@@ -272,6 +272,8 @@ namespace ESPlus.Application.P2PSession.Passive.Udp
         /// </summary>
         public void Close()
         {
+            if (this.heartBeatEngine != null)
+                this.heartBeatEngine.Stop();
             this.udpServer.Dispose();
         }
 
