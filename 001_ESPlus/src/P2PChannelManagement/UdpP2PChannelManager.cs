@@ -12,7 +12,7 @@ namespace P2PChannelManagement
     using ESPlus.Core;
     using ESPlus.Serialization;
     using CompactSerialization;
-    using MWGZchw90Gd7iWFsOca;
+    using App.Reflection;
     using tsZuXjsqEZUajsqccJ;
     using ESFramework.Engine.Udp;
     using System;

@@ -11,7 +11,7 @@ namespace App.P2PRoom
     /// <summary>
     /// 用于降低Manager层对网络引擎的直接依赖.
     /// </summary>
-    class P2PRoomClient : a0SVjp111B9y7PEHsW.P2PAddressManager
+    class P2PRoomClient : P2PAddressManager
     {
         #region 私有变量
         /// <summary>
