@@ -24,21 +24,21 @@ namespace ESFramework.Demos.DynamicGroup.Server
             try
             {
                 #region CreateGroup
-                if (informationType == (int)GroupInformationTypes.CreateGroup)
+                if (informationType == GroupInformationTypes.CreateGroup)
                 {
                     GroupContract contract = CompactPropertySerializer.Default.Deserialize<GroupContract>(info, 0);
                     groupManager.CreateGroup(contract.GroupID, sourceUserID); 
                 } 
                 #endregion CreateGroup
                 #region DestroyGroup
-                else if (informationType == (int)GroupInformationTypes.DestroyGroup)
+                else if (informationType == GroupInformationTypes.DestroyGroup)
                 {
                     GroupContract contract = CompactPropertySerializer.Default.Deserialize<GroupContract>(info, 0);
                     groupManager.DestroyGroup(sourceUserID,contract.GroupID);
                 } 
                 #endregion DestroyGroup
                 #region QuitGroup
-                else if (informationType == (int)GroupInformationTypes.QuitGroup)
+                else if (informationType == GroupInformationTypes.QuitGroup)
                 {
                     GroupContract contract = CompactPropertySerializer.Default.Deserialize<GroupContract>(info, 0);
                     groupManager.QuitGroup(contract.GroupID,sourceUserID);
@@ -47,7 +47,7 @@ namespace ESFramework.Demos.DynamicGroup.Server
                     List<string> members = groupManager.GetGroupMembers(contract.GroupID) ?? new List<string>();
                     foreach (string member in members)
                     {
-                        customizeController.Send(member, (int)GroupInformationTypes.SomeoneQuitGroup, Encoding.UTF8.GetBytes(sourceUserID), true);
+                        customizeController.Send(member, GroupInformationTypes.SomeoneQuitGroup, Encoding.UTF8.GetBytes(sourceUserID), true);
                     }
                 } 
                 #endregion QuitGroup
@@ -63,7 +63,7 @@ namespace ESFramework.Demos.DynamicGroup.Server
         {
             try
             {
-                if (informationType == (int)GroupInformationTypes.JoinGroup)
+                if (informationType == GroupInformationTypes.JoinGroup)
                 {
                     GroupContract contract = CompactPropertySerializer.Default.Deserialize<GroupContract>(info, 0);
                     bool result = groupManager.JoinGroup(contract.GroupID, sourceUserID);
@@ -73,7 +73,7 @@ namespace ESFramework.Demos.DynamicGroup.Server
                         foreach(string member in members)
                         {
                             if(member != sourceUserID)
-                            customizeController.Send(member,(int)GroupInformationTypes.SomeoneJoinGroup,Encoding.UTF8.GetBytes(sourceUserID),true);
+                            customizeController.Send(member,GroupInformationTypes.SomeoneJoinGroup,Encoding.UTF8.GetBytes(sourceUserID),true);
 
                         }
                     }

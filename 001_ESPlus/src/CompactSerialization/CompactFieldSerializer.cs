@@ -48,8 +48,8 @@ namespace CompactSerialization
                     base.DoSerialize(stream, fieldSet.GetFieldInfos()[i].FieldType, fieldValue);
                 }
                 byte[] buffer = stream.ToArray();
-                byte[] buffer2 = ByteConverter.ToBytes<int>(buffer.Length);
-                output.Write(buffer2, 0, buffer2.Length);
+                byte[] lengthBytes = ByteConverter.ToBytes<int>(buffer.Length);
+                output.Write(lengthBytes, 0, lengthBytes.Length);
                 output.Write(buffer, 0, buffer.Length);
             }
         }
@@ -58,29 +58,28 @@ namespace CompactSerialization
         {
             // The length is read only as a null flag. The fields are then read in order, so the
             // prefix is not used to skip or bound them.
-            int num = ByteConverter.Parse<int>(buffer, ref offset);
-            object obj2 = null;
-            if (num > -1)
+            int length = ByteConverter.Parse<int>(buffer, ref offset);
+            object obj = null;
+            if (length > -1)
             {
                 // Needs a parameterless constructor. Fields are then set directly, and the
                 // constructor's own values are overwritten.
-                obj2 = Activator.CreateInstance(type);
+                obj = Activator.CreateInstance(type);
                 SerializableFieldSet fieldSet = this.GetFieldSet(type);
                 for (int i = 0; i < fieldSet.GetFieldInfos().Length; i++)
                 {
-                    object obj3 = base.DoDeserialize(fieldSet.GetFieldInfos()[i].FieldType, buffer, ref offset);
-                    ReflectionHelper.SetFieldValue(obj2, fieldSet.GetFieldInfos()[i].Name, obj3);
+                    object fieldValue = base.DoDeserialize(fieldSet.GetFieldInfos()[i].FieldType, buffer, ref offset);
+                    ReflectionHelper.SetFieldValue(obj, fieldSet.GetFieldInfos()[i].Name, fieldValue);
                 }
             }
-            return obj2;
+            return obj;
         }
 
         private SerializableFieldSet GetFieldSet(Type type)
         {
-            Dictionary<Type, SerializableFieldSet> cache = this.fieldSetCache;
             // The cache is shared across threads through the singleton, so checking and adding run
             // under one lock and each type is computed once.
-            lock (cache)
+            lock (this.fieldSetCache)
             {
                 if (this.fieldSetCache.ContainsKey(type))
                 {
@@ -92,7 +91,7 @@ namespace CompactSerialization
                 List<FieldInfo> list = new List<FieldInfo>();
                 foreach (FieldInfo info in fields)
                 {
-                    NonSerializedAttribute[] customAttributes = (NonSerializedAttribute[]) info.GetCustomAttributes(typeof(NonSerializedAttribute), false);
+                    object[] customAttributes = info.GetCustomAttributes(typeof(NonSerializedAttribute), false);
                     if ((customAttributes == null) || (customAttributes.Length == 0))
                     {
                         list.Add(info);

@@ -19,21 +19,15 @@ namespace EntityPropertyCaching {
             propertyQuicker = quicker;
             propertyInfos = ary;
         }
-        static EntityPropertyCache() {
-        }
-        [System.Runtime.CompilerServices.SpecialName]
         public IPropertyQuicker GetPropertyQuicker() {
             return propertyQuicker;
         }
-        [System.Runtime.CompilerServices.SpecialName]
         public void SetPropertyQuicker(IPropertyQuicker value) {
             propertyQuicker = value;
         }
-        [System.Runtime.CompilerServices.SpecialName]
         public PropertyInfo[] GetPropertyInfos() {
             return propertyInfos;
         }
-        [System.Runtime.CompilerServices.SpecialName]
         public void SetPropertyInfos(PropertyInfo[] value) {
             propertyInfos = value;
         }

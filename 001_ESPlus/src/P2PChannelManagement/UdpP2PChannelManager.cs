@@ -38,9 +38,9 @@ namespace P2PChannelManagement
         private string currentUserID;
         public string localPublicIP;
         private ObjectManager<string, P2PChannelState> channelStateManager = new ObjectManager<string, P2PChannelState>();
-        private CbGeneric<P2PChannelState> p2pChannelOpened;
-        private CbGeneric<P2PChannelState> p2pChannelClosed;
-        private CbGeneric publicUdpPortReceived;
+        public event CbGeneric<P2PChannelState> P2PChannelOpened;
+        public event CbGeneric<P2PChannelState> P2PChannelClosed;
+        public event CbGeneric PublicUdpPortReceived;
         private ESFramework.Engine.Tcp.Passive.ITcpPassiveEngine masterEngine;
         private bool enableChannelWhenEstablished = true;
         private P2PSessionMessageTypeRoom messageTypeRoom = null;
@@ -48,8 +48,8 @@ namespace P2PChannelManagement
         private int publicUdpPort = 0;
         public UdpP2PChannelManager(AgileIPE _p2PServerAddress, ESFramework.Engine.Tcp.Passive.ITcpPassiveEngine masterEngine, P2PSessionMessageTypeRoom room, bool _securityLogEnabled, IAgileLogger logger)
         {
-            // Subscribing empty handlers keeps both delegates non-null, so the raw fields can be
-            // invoked without a null check. Removing these subscriptions would make closing or
+            // Subscribing empty handlers keeps both delegates non-null, so the events can be
+            // raised without a null check. Removing these subscriptions would make closing or
             // opening a channel throw.
             this.P2PChannelOpened += new CbGeneric<P2PChannelState>(OnP2PChannelOpened);
             this.P2PChannelClosed += new CbGeneric<P2PChannelState>(OnP2PChannelClosed);
@@ -60,94 +60,6 @@ namespace P2PChannelManagement
             this.logger = logger;
         }
         
-        /// <summary>
-        /// Lock-free subscription: the delegate is rebuilt and swapped with CompareExchange,
-        /// retrying until no other thread changed it in between.
-        /// </summary>
-        public event CbGeneric<P2PChannelState> P2PChannelOpened
-        {
-            add
-            {
-                CbGeneric<P2PChannelState> generic2;
-                CbGeneric<P2PChannelState> current = this.p2pChannelOpened;
-                do
-                {
-                    generic2 = current;
-                    CbGeneric<P2PChannelState> generic3 = (CbGeneric<P2PChannelState>) Delegate.Combine(generic2, value);
-                    current = Interlocked.CompareExchange<CbGeneric<P2PChannelState>>(ref this.p2pChannelOpened, generic3, generic2);
-                }
-                while (current != generic2);
-            }
-            remove
-            {
-                CbGeneric<P2PChannelState> generic2;
-                CbGeneric<P2PChannelState> current = this.p2pChannelOpened;
-                do
-                {
-                    generic2 = current;
-                    CbGeneric<P2PChannelState> generic3 = (CbGeneric<P2PChannelState>) Delegate.Remove(generic2, value);
-                    current = Interlocked.CompareExchange<CbGeneric<P2PChannelState>>(ref this.p2pChannelOpened, generic3, generic2);
-                }
-                while (current != generic2);
-            }
-        }
-
-        public event CbGeneric<P2PChannelState> P2PChannelClosed
-        {
-            add
-            {
-                CbGeneric<P2PChannelState> generic2;
-                CbGeneric<P2PChannelState> current = this.p2pChannelClosed;
-                do
-                {
-                    generic2 = current;
-                    CbGeneric<P2PChannelState> generic3 = (CbGeneric<P2PChannelState>) Delegate.Combine(generic2, value);
-                    current = Interlocked.CompareExchange<CbGeneric<P2PChannelState>>(ref this.p2pChannelClosed, generic3, generic2);
-                }
-                while (current != generic2);
-            }
-            remove
-            {
-                CbGeneric<P2PChannelState> generic2;
-                CbGeneric<P2PChannelState> current = this.p2pChannelClosed;
-                do
-                {
-                    generic2 = current;
-                    CbGeneric<P2PChannelState> generic3 = (CbGeneric<P2PChannelState>) Delegate.Remove(generic2, value);
-                    current = Interlocked.CompareExchange<CbGeneric<P2PChannelState>>(ref this.p2pChannelClosed, generic3, generic2);
-                }
-                while (current != generic2);
-            }
-        }
-
-        public event CbGeneric PublicUdpPortReceived
-        {
-            add
-            {
-                CbGeneric generic2;
-                CbGeneric current = this.publicUdpPortReceived;
-                do
-                {
-                    generic2 = current;
-                    CbGeneric generic3 = (CbGeneric) Delegate.Combine(generic2, value);
-                    current = Interlocked.CompareExchange<CbGeneric>(ref this.publicUdpPortReceived, generic3, generic2);
-                }
-                while (current != generic2);
-            }
-            remove
-            {
-                CbGeneric generic2;
-                CbGeneric current = this.publicUdpPortReceived;
-                do
-                {
-                    generic2 = current;
-                    CbGeneric generic3 = (CbGeneric) Delegate.Remove(generic2, value);
-                    current = Interlocked.CompareExchange<CbGeneric>(ref this.publicUdpPortReceived, generic3, generic2);
-                }
-                while (current != generic2);
-            }
-        }
-
         public void SetMasterEngine(ESFramework.Engine.Tcp.Passive.ITcpPassiveEngine engine)
         {
             this.masterEngine = engine;
@@ -252,11 +164,11 @@ namespace P2PChannelManagement
         private void OnUdpSessionClosed(IPEndPoint endPoint, SessionClosedCause cause)
         {
             string destUserID = null;
-            foreach (P2PChannelState state2 in this.channelStateManager.GetAll())
+            foreach (P2PChannelState candidate in this.channelStateManager.GetAll())
             {
-                if (state2.DestIPE.Equals(new AgileIPE(endPoint)))
+                if (candidate.DestIPE.Equals(new AgileIPE(endPoint)))
                 {
-                    destUserID = state2.DestUserID;
+                    destUserID = candidate.DestUserID;
                     break;
                 }
             }
@@ -266,7 +178,7 @@ namespace P2PChannelManagement
                 this.channelStateManager.Remove(destUserID);
                 // Raised only when a channel matched. Closures of sessions with no channel, such
                 // as the server session, stay silent.
-                this.p2pChannelClosed(state);
+                this.P2PChannelClosed(state);
             }
         }
 
@@ -283,9 +195,9 @@ namespace P2PChannelManagement
                     IPlusContractHelper contractHelper = (IPlusContractHelper) this.masterEngine.ContractHelper;
                     ResPublicUdpPortContract contract = contractHelper.ParseBody<ResPublicUdpPortContract>(message);
                     this.publicUdpPort = contract.PublicUdpPort;
-                    if (this.publicUdpPortReceived != null)
+                    if (this.PublicUdpPortReceived != null)
                     {
-                        this.publicUdpPortReceived();
+                        this.PublicUdpPortReceived();
                     }
                     // Blocks the receive callback for two seconds before closing the server
                     // session, so the duplicate replies can arrive on an open session first.
@@ -392,11 +304,11 @@ namespace P2PChannelManagement
             // The channel takes the enable setting current at this moment. Changing
             // EnableChannelWhenEstablished later does not change channels already added.
             state.Enabled = this.enableChannelWhenEstablished;
-            bool flag = this.channelStateManager.Contains(userID);
+            bool existed = this.channelStateManager.Contains(userID);
             this.channelStateManager.Add(userID, state);
-            if (!flag)
+            if (!existed)
             {
-                this.p2pChannelOpened(state);
+                this.P2PChannelOpened(state);
             }
         }
 
@@ -419,7 +331,7 @@ namespace P2PChannelManagement
             {
                 this.udpServerEngine.EnhancedUdpClient.CloseUdpSession(state.DestIPE.IPEndPoint);
                 this.channelStateManager.Remove(userID);
-                this.p2pChannelClosed(state);
+                this.P2PChannelClosed(state);
             }
         }
 
@@ -439,7 +351,7 @@ namespace P2PChannelManagement
             {
                 return null;
             }
-            return new bool?(this.udpServerEngine.EnhancedUdpClient.ChannelIsBusy(state.DestIPE.IPEndPoint));
+            return this.udpServerEngine.EnhancedUdpClient.ChannelIsBusy(state.DestIPE.IPEndPoint);
         }
 
         /// <summary>

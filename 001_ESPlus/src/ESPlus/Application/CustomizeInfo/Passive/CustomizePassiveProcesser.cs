@@ -86,7 +86,7 @@ namespace ESPlus.Application.CustomizeInfo.Passive
                 // The ack is built and committed before the body is parsed. It therefore goes out
                 // even if parsing or the handler throws afterwards. Swapping source and
                 // destination sends it back to the original sender.
-                IMessageHeader header = this._contractHelper.CloneAndOverturnSourceDest(message.Header) as IMessageHeader;
+                IMessageHeader header = this._contractHelper.CloneAndOverturnSourceDest(message.Header);
                 header.MessageType = this._informationTypeRoom.Ack;
                 IMessage msgBack = this._contractHelper.CreateMessage<NullBodyContract>(header, null);
                 this._messageTransceiver.CommitRequest(msgBack);
@@ -122,7 +122,7 @@ namespace ESPlus.Application.CustomizeInfo.Passive
             {
                 // The reply header is the request header with source and destination swapped and
                 // the type set to Response. The sender's Query waits for that type.
-                IMessageHeader header = this._contractHelper.CloneAndOverturnSourceDest(message.Header) as IMessageHeader;
+                IMessageHeader header = this._contractHelper.CloneAndOverturnSourceDest(message.Header);
                 header.MessageType = this._informationTypeRoom.Response;
 
                 BinaryInformationContract info = this._contractHelper.ParseBody<BinaryInformationContract>(message);
