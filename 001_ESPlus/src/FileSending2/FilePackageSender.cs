@@ -27,11 +27,11 @@ namespace FileSending2
             this.contractHelper  = helper;
             
         }
-        public void DeliverPackage(string userID, FilePackage urlPackage)
+        public void DeliverPackage(string userID, FilePackage package)
         {
             // The current user is the source and the userID argument is the destination. This
             // argument order decides who receives the package.
-            IMessage fileMessage = contractHelper.CreateMessage<FilePackage>(this.currentUserID, this.filePackageMessageType, urlPackage, userID);
+            IMessage fileMessage = contractHelper.CreateMessage<FilePackage>(this.currentUserID, this.filePackageMessageType, package, userID);
             messageTransceiver.Send(fileMessage, false, default(ActionTypeOnChannelIsBusy));
         }
     }

@@ -100,7 +100,7 @@ namespace App.TcpRoom
         /// <summary>
         /// 释放Tcp服务器
         /// </summary>
-        public void Dispose2()
+        public void Dispose()
         {
             this.tcpServer.Dispose();
         }

@@ -32,7 +32,7 @@ namespace ESPlus.Rapid
             customizeMessageTypeRoom.Initialize();
             this.tcpPassiveEngine = new TcpPassiveEngine(contractHelper);
 
-            this.customizeOutter.CustomizeIMessageTypeRoom = customizeMessageTypeRoom;
+            this.customizeOutter.CustomizeMessageTypeRoom = customizeMessageTypeRoom;
             this.customizeOutter.PlusContractHelper = contractHelper;
             this.customizeOutter.MessageTransceiver = this.tcpPassiveEngine;
             this.customizeOutter.Initialize(userID);

@@ -40,7 +40,7 @@ namespace ESPlus.Application.CustomizeInfo.Passive
             this._initialized = true;
         }
 
-        public CustomizeMessageTypeRoom CustomizeIMessageTypeRoom
+        public CustomizeMessageTypeRoom CustomizeMessageTypeRoom
         {
             get
             {
@@ -169,9 +169,9 @@ namespace ESPlus.Application.CustomizeInfo.Passive
 
             IMessage msgBack = this._messageTransceiver.CommitRequest(msg, this._informationTypeRoom.Response);
 
-            BinaryInformationContract giftInfo = this._contractHelper.ParseBody<BinaryInformationContract>(msgBack);
+            BinaryInformationContract responseInfo = this._contractHelper.ParseBody<BinaryInformationContract>(msgBack);
 
-            return giftInfo.Content;
+            return responseInfo.Content;
         }
 
 
@@ -186,9 +186,9 @@ namespace ESPlus.Application.CustomizeInfo.Passive
             IMessage msgBack = this._messageTransceiver.CommitRequest(msg, this._informationTypeRoom.Response);
 
             
-            BinaryInformationContract giftInfo = this._contractHelper.ParseBody<BinaryInformationContract>(msgBack);
+            BinaryInformationContract responseInfo = this._contractHelper.ParseBody<BinaryInformationContract>(msgBack);
 
-            return giftInfo.Content;
+            return responseInfo.Content;
         }
 
         #endregion

@@ -28,22 +28,22 @@ namespace ESPlus.Application.P2PSession.Passive
             set { this.tcpChannelManager = value; }
         }
 
-        P2PSessionMessageTypeRoom mt = null;
+        P2PSessionMessageTypeRoom messageTypeRoom = null;
         public P2PSessionMessageTypeRoom P2PSessionMessageTypeRoom
         {
-            set { this.mt = value; }
+            set { this.messageTypeRoom = value; }
         }
 
-        IPlusContractHelper h;
+        IPlusContractHelper contractHelper;
         public IPlusContractHelper PlusContractHelper
         {
-            set { this.h = value; }
+            set { this.contractHelper = value; }
         }
 
-        IP2PSessionOutter icc;
+        IP2PSessionOutter p2pSessionOutter;
         public IP2PSessionOutter P2PSessionOutter
         {
-            set { this.icc = value; }
+            set { this.p2pSessionOutter = value; }
         }
 
         #region IMessageProcesser 成员
@@ -52,17 +52,17 @@ namespace ESPlus.Application.P2PSession.Passive
         {
             // The message type room must be assigned before this processer is registered, or this
             // call fails.
-            return mt.Contains(messageType);
+            return messageTypeRoom.Contains(messageType);
         }
 
         public IMessage ProcessMessage(IMessage reqMsg)
         {
-            if (reqMsg.Header.MessageType == mt.P2PUdpProbe)
+            if (reqMsg.Header.MessageType == messageTypeRoom.P2PUdpProbe)
             {
-                P2PUdpProbeContract c = h.ParseBody<P2PUdpProbeContract>(reqMsg);
+                P2PUdpProbeContract c = contractHelper.ParseBody<P2PUdpProbeContract>(reqMsg);
                 IPEndPoint ipe = reqMsg.SourceAddress.Ipe;
-                this.icc.ReceiveP2PProbeFrom(reqMsg.Header.UserID, new AgileIPE(ipe), c.EndingIPE);
-                UserAddressInfo ai = this.icc.GetUserData(reqMsg.Header.UserID);
+                this.p2pSessionOutter.ReceiveP2PProbeFrom(reqMsg.Header.UserID, new AgileIPE(ipe), c.EndingIPE);
+                UserAddressInfo ai = this.p2pSessionOutter.GetUserData(reqMsg.Header.UserID);
                 // Only when the probe arrives from the public IP the server recorded for this user
                 // is the recorded UDP port replaced with the probe's source port, since the NAT
                 // may have mapped a different port. Probes from any other address leave the
@@ -81,7 +81,7 @@ namespace ESPlus.Application.P2PSession.Passive
                 }                
                 return null;
             }
-            else if (reqMsg.Header.MessageType == mt.UdpP2PHeartBeat)
+            else if (reqMsg.Header.MessageType == messageTypeRoom.UdpP2PHeartBeat)
             {                
                 if (this.udpChannelManager != null)
                 {
@@ -89,7 +89,7 @@ namespace ESPlus.Application.P2PSession.Passive
                 }
                 return null;
             }
-            else if (reqMsg.Header.MessageType == mt.UdpP2PHeartBeatTimeout)
+            else if (reqMsg.Header.MessageType == messageTypeRoom.UdpP2PHeartBeatTimeout)
             {                
                 if (this.udpChannelManager != null)
                 {
@@ -97,27 +97,27 @@ namespace ESPlus.Application.P2PSession.Passive
                 }
                 return null;
             }
-            else if (reqMsg.Header.MessageType == mt.ReceiveUdpP2PProbe)
+            else if (reqMsg.Header.MessageType == messageTypeRoom.ReceiveUdpP2PProbe)
             {
-                ReceiveP2PProbeNotifyContract c = h.ParseBody<ReceiveP2PProbeNotifyContract>(reqMsg);
+                ReceiveP2PProbeNotifyContract c = contractHelper.ParseBody<ReceiveP2PProbeNotifyContract>(reqMsg);
                 if (this.udpChannelManager!=null)
                 {
                     this.udpChannelManager.P2PChannelCompleted(reqMsg.Header.UserID, c.SourceIPEndPoint, c.EndingIPEndPoint);
                 }
                 return null;
             }            
-            else if (reqMsg.Header.MessageType == mt.InviteTcpP2P)//服务端通知受邀方建立tcp
+            else if (reqMsg.Header.MessageType == messageTypeRoom.InviteTcpP2P)//服务端通知受邀方建立tcp
             {
-                UserAddressInfo ai = this.icc.GetUserData(reqMsg.Header.UserID);
+                UserAddressInfo ai = this.p2pSessionOutter.GetUserData(reqMsg.Header.UserID);
                 if (this.tcpChannelManager != null)
                 {
                     this.tcpChannelManager.P2PConnectAsyn(ai);
                 }
                 return null;
             }
-            else if (reqMsg.Header.MessageType == mt.InviteUdpP2P)//服务端通知受邀方建立udp
+            else if (reqMsg.Header.MessageType == messageTypeRoom.InviteUdpP2P)//服务端通知受邀方建立udp
             {
-                UserAddressInfo ai = this.icc.GetUserData(reqMsg.Header.UserID);
+                UserAddressInfo ai = this.p2pSessionOutter.GetUserData(reqMsg.Header.UserID);
                 if (this.udpChannelManager != null)
                 {
                     this.udpChannelManager.P2PConnectAsyn(ai);
